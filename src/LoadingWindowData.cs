@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LoadingWindowData : MonoBehaviour {
+	public GameObject GameBg;
+	public UILabel tips;
+}
