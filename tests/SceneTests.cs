@@ -196,4 +196,16 @@ public class SceneTests : IDisposable {
 		Assert.Equal("圖形資訊初始化失敗", Tip);
 		Assert.False(MainStarted);
 	}
+
+	[Fact]
+	public void MiniLoader_draws_background_logo_and_tip()
+	{
+		scene = Player.Scene("miniLoader");
+		Frames(1);
+		scene.GetComponent<miniLoader>().setTip("載入中");
+		Frames(1);
+		Assert.Contains("GUI.DrawTexture (0, 0, 960, 640) black", log.ToString());
+		Assert.Contains("GUI.DrawTexture (360, 260, 240, 120) splash", log.ToString());
+		Assert.Contains("GUI.Label (0, 610, 960, -30) 載入中", log.ToString());
+	}
 }

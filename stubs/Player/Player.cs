@@ -6,11 +6,12 @@ using System.Threading;
 using UnityEngine;
 
 public class Player {
-	// The boot scene: GameLoader under a UI root.
+	// The boot scene (GameLoader under a UI root), or the splash scene (miniLoader).
 	public static GameObject Scene(string name)
 	{
 		GameObject go = new GameObject(name);
-		go.AddComponent<GameLoader>().rootUICamera = new GameObject("UI Root");
+		if (name == "miniLoader") go.AddComponent<miniLoader>();
+		else go.AddComponent<GameLoader>().rootUICamera = new GameObject("UI Root");
 		return go;
 	}
 
