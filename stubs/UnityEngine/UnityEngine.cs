@@ -211,7 +211,7 @@ namespace UnityEngine {
 		AssetBundle ab;
 		public string error;
 		public byte[] bytes;
-		public string url;
+		string url;
 
 		// Loads at once: http:// through HttpClient, file:// and plain paths from disk.
 		public WWW(string url)
@@ -246,7 +246,7 @@ namespace UnityEngine {
 	// A zip: mainAsset is its first entry, Load(name) the entry of that name without its extension.
 	public class AssetBundle : Object {
 		List<Object> assets = new List<Object>();
-		public AssetBundle(byte[] b)
+		internal AssetBundle(byte[] b)
 		{
 			using (var z = new ZipArchive(new MemoryStream(b))) {
 				foreach (var e in z.Entries) {
@@ -273,7 +273,7 @@ namespace UnityEngine {
 
 	public class Texture2D : Texture {
 		// Width and height from the PNG header.
-		public Texture2D(string n, byte[] png)
+		internal Texture2D(string n, byte[] png)
 		{
 			name = n;
 			width = png[16] << 24 | png[17] << 16 | png[18] << 8 | png[19];
