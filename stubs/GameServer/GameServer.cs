@@ -38,9 +38,9 @@ public class GameServer {
 	static void Main(string[] args)
 	{
 		int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
-		string dir = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "../../..");
-		Start(port, Path.GetFullPath(dir));
-		Console.WriteLine("Serving " + Path.GetFullPath(dir) + " on http://localhost:" + port + "/");
+		string dir = Path.GetFullPath(args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "../../.."));
+		Start(port, dir);
+		Console.WriteLine("Serving " + dir + " on http://localhost:" + port + "/");
 		Thread.Sleep(Timeout.Infinite);
 	}
 }
