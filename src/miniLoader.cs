@@ -41,7 +41,7 @@ public class miniLoader : MonoBehaviour {
 	{
 		GUI.DrawTexture(screenRect,bg,ScaleMode.ScaleAndCrop);
 		GUI.DrawTexture (rect, logo, ScaleMode.StretchToFill, true);
-		GUI.Label(new Rect(0, Screen.height - 30, Screen.width, -30), tip.ToString(),sk);
+		GUI.Label(new Rect(0, Screen.height - 30, Screen.width, 30), tip.ToString(),sk);
 	}
 
 	public void setTip(string tips)

@@ -206,6 +206,6 @@ public class SceneTests : IDisposable {
 		Frames(1);
 		Assert.Contains("GUI.DrawTexture (0, 0, 960, 640) black", log.ToString());
 		Assert.Contains("GUI.DrawTexture (360, 260, 240, 120) splash", log.ToString());
-		Assert.Contains("GUI.Label (0, 610, 960, -30) 載入中", log.ToString());
+		Assert.Contains("GUI.Label (0, 610, 960, 30) 載入中", log.ToString());
 	}
 }
