@@ -516,7 +516,7 @@ public class GameLoader : MonoBehaviour {
 		if(allTseLoadOver){
 			GlobeBriage.GetInst().clientVersion_update = clientVersion_pre;		
 			CurrShowTips = "馬上進入遊戲";
-			TextAsset txt = bundle.mainAsset as TextAsset;
+			TextAsset txt = bundle == null ? null : bundle.mainAsset as TextAsset;
 			if(txt == null)
 			{
 				DeleteDll();
