@@ -230,6 +230,8 @@ public class GameLoader : MonoBehaviour {
 		CheckFileLocalRemoteDllVer ();
 	}
 
+	private bool getVerError;
+
 	private void GetRemoteDllInfoCallBack(WWW www,bool isError)
 	{
 		if(isError)
@@ -238,6 +240,9 @@ public class GameLoader : MonoBehaviour {
 			if(tipsMono!= null)
 			{
 				UIEventListener.Get(tipsMono.GameBg).onClick += OnReGetVersionDLL;
+			}else
+			{
+				getVerError = true;
 			}
 			return;
 		}
@@ -576,6 +581,11 @@ public class GameLoader : MonoBehaviour {
 		{
 			getPfError = false;
 			UIEventListener.Get(tipsMono.GameBg).onClick += OnReGetPfId;
+		}
+		if(getVerError)
+		{
+			getVerError = false;
+			UIEventListener.Get(tipsMono.GameBg).onClick += OnReGetVersionDLL;
 		}
 		ChangeTips(CurrShowTips);
 	}
