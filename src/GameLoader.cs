@@ -413,9 +413,11 @@ public class GameLoader : MonoBehaviour {
 			LoadDllFromRemote();
 			return;
 		}
-		SaveToCache(dllCachePath, ww.bytes);
-		saveVer = verInFile;
-		PlayerPrefs.SetString("saveVer",saveVer);
+		if(SaveToCache(dllCachePath, ww.bytes))
+		{
+			saveVer = verInFile;
+			PlayerPrefs.SetString("saveVer",saveVer);
+		}
 		FixUpDll(ww);
 	}
 
@@ -437,9 +439,11 @@ public class GameLoader : MonoBehaviour {
 			return;
 		}
 		CurrShowTips = "正在存儲最新版本資訊";		
-		SaveToCache(dllCachePath, ww.bytes);
-		saveVer = remoteVer;
-		PlayerPrefs.SetString("saveVer",saveVer);
+		if(SaveToCache(dllCachePath, ww.bytes))
+		{
+			saveVer = remoteVer;
+			PlayerPrefs.SetString("saveVer",saveVer);
+		}
 		FixUpDll(ww);
 	}
 
@@ -463,7 +467,7 @@ public class GameLoader : MonoBehaviour {
 		FixUpDll(ww);
 	}
 
-	public void SaveToCache(string path, byte[] data)
+	public bool SaveToCache(string path, byte[] data)
 	{
 		lock ("save") 
 		{
@@ -485,8 +489,10 @@ public class GameLoader : MonoBehaviour {
 				{
 					
 				}
+				return false;
 			}
 		}
+		return true;
 	}
 
 
