@@ -58,7 +58,7 @@ public class GameLoader : MonoBehaviour {
 		dllCachePath = string.Format ("{0}/{1}", cachepath, dllName);
 		dllCacheUrl = string.Format ("{0}/{1}", cacheUrl, dllName);
 		GetLocalConfig();
-		GetResCongit();
+		GetResConfig();
 		StartCoroutine(showTip());
 		LoadAllTse();
 	}
@@ -138,10 +138,10 @@ public class GameLoader : MonoBehaviour {
 		Load(url,InitConfigCallBack);
 	}
 
-	private void GetResCongit()
+	private void GetResConfig()
 	{
 		string url = string.Format("{0}/Resconfig.txt",localUrl);
-		Load(url,GetResCongitCallBack);
+		Load(url,GetResConfigCallBack);
 	}
 
 	private void GetRemoteDllInfo()
@@ -184,7 +184,7 @@ public class GameLoader : MonoBehaviour {
 		GetPlatformIndex();
 	}
 
-	private void GetResCongitCallBack(WWW www,bool isError)
+	private void GetResConfigCallBack(WWW www,bool isError)
 	{
 		if(isError)
 		{
