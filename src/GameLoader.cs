@@ -318,7 +318,7 @@ public class GameLoader : MonoBehaviour {
 			}
 			int remoteFirst = int.Parse(remoteStrArr[0]);
 			int remoteSecond = int.Parse(remoteStrArr[1]);
-			int remoteThrid = int.Parse(remoteStrArr[2]);
+			int remoteThird = int.Parse(remoteStrArr[2]);
 			int verInfileFirst = int.Parse(verInFileArr[0]);
 			int verInfileSecond = int.Parse(verInFileArr[1]);
 			int verInfileThird = int.Parse(verInFileArr[2]);
@@ -338,7 +338,7 @@ public class GameLoader : MonoBehaviour {
 				LoadDllFromStream();
 				return;
 			}
-			if(remoteThrid <= verInfileThird)
+			if(remoteThird <= verInfileThird)
 			{
 				GlobeBriage.GetInst().needChangeRemoteVer = false;
 				clientVersion_pre = verInFileArr;
@@ -370,7 +370,7 @@ public class GameLoader : MonoBehaviour {
 			{
 				GlobeBriage.GetInst().needChangeRemoteVer = true;
 				clientVersion_pre = remoteStrArr;
-				if(remoteThrid == saveverThird)
+				if(remoteThird == saveverThird)
 				{
 					lock ("createPath") 
 					{
