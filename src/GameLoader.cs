@@ -201,8 +201,6 @@ public class GameLoader : MonoBehaviour {
 		if(PlayerPrefs.HasKey("lastVerInFile")) 
 		{
 			string lastver = PlayerPrefs.GetString("lastVerInFile");
-			var lastverstr = lastver.Split('.');
-			var vers = verInFile.Split('.');
 			bool needDeleteCache = !lastver.Equals(verInFile);
 			if(needDeleteCache)
 			{
