@@ -533,8 +533,8 @@ public class GameLoader : MonoBehaviour {
 				Debug.LogError("TextAsset Load Fail");
 				return;
 			}
-			System.Reflection.Assembly asset = System.Reflection.Assembly.Load(txt.bytes);
-			Type gameLoadType = asset.GetType ("Main");
+			System.Reflection.Assembly assembly = System.Reflection.Assembly.Load(txt.bytes);
+			Type gameLoadType = assembly.GetType ("Main");
 			if (gameLoadType == null) 
 			{
 				DeleteDll();
