@@ -66,7 +66,7 @@ public class GameLoader : MonoBehaviour {
 	void Start()
 	{
 		channelId = TSAndroidPlugin.GetCurrentActivity().Call<string>("getChannelId");
-		Screen.sleepTimeout = -1;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 	}
 
 	private void GetPlatformIndex()

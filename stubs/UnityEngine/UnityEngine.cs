@@ -168,6 +168,10 @@ namespace UnityEngine {
 		public static int width = 960, height = 640, sleepTimeout;
 	}
 
+	public static class SleepTimeout {
+		public const int NeverSleep = -1;
+	}
+
 	public static class Resources {
 		// The file dataPath/Resources/path.*: a .prefab is built anew at each call.
 		public static Object Load(string path)
